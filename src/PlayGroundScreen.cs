@@ -377,6 +377,8 @@ public class PlayGroundScreen : AY_ScreenView
         if (GameApp.Mode == GameMode.Normal)
         {//如果是普通关卡时会检测一些触发条件的事件
             player.ConditionEvent("NotificationRequestPop", EventNotificationRequestPop);
+            player.ConditionEvent("FirstHTP", EventFirstHTP);
+            player.ConditionEvent("SizeMention", EventSizeMention);
         }
     }
 

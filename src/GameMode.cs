@@ -1,0 +1,6 @@
+public enum GameMode
+{
+    Normal,
+    Daily,
+    Fetched
+}

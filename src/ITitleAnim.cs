@@ -1,0 +1,4 @@
+public interface ITitleAnim
+{
+    void AnimWithSize();
+}
