@@ -133,7 +133,7 @@ public class GameHost
         if (viewManager.currentScreen == screen)
             ShowPlayGround(sb);
         foreach (var d in viewManager.dialogs)
-            sb.AppendLine($"dialog: {d.gameObject.name} {JsonSerializer.Serialize(d.args, new JsonSerializerOptions { IncludeFields = true })}");
+            sb.AppendLine($"dialog: {d.gameObject.name} {(d.args == null ? "" : JsonSerializer.Serialize(d.args, new JsonSerializerOptions { IncludeFields = true }))}");
         foreach (var l in Debug.lines)
             sb.AppendLine("log: " + l);
         Debug.lines.Clear();

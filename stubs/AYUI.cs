@@ -33,17 +33,10 @@ public class AY_ViewManager
     public void GotoScreen(string name, Hashtable effect, object args = null)
     {
         Debug.Log("screen " + name);
-        currentScreen?.OnExitBegin();
-        currentScreen?.OnUninit();
+        currentScreen?.Exit();
         currentScreenName = name;
         screens.TryGetValue(name, out currentScreen);
-        if (currentScreen == null)
-            return;
-        currentScreen.BtnActions.Clear();
-        currentScreen.OnInit();
-        currentScreen.InitButtonOnShow();
-        currentScreen.OnLoad(args);
-        currentScreen.OnEnterEnd();
+        currentScreen?.Enter(args);
     }
 
     public void GotoScreenBack(string name, Hashtable effect) => GotoScreen(name, effect);
@@ -133,7 +126,22 @@ public class AY_ScreenView : MonoBehaviour
     public virtual void OnEnterEnd() { }
     public virtual void OnExitBegin() { }
     protected virtual void InitButton() { }
-    internal void InitButtonOnShow() => InitButton();
+
+    // Shown: each time, from OnInit to OnEnterEnd.
+    internal void Enter(object args)
+    {
+        BtnActions.Clear();
+        OnInit();
+        InitButton();
+        OnLoad(args);
+        OnEnterEnd();
+    }
+
+    internal void Exit()
+    {
+        OnExitBegin();
+        OnUninit();
+    }
 
     // A click on button btn_X runs its action, unless the screen is disabled.
     public void Click(string button)

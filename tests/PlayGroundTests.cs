@@ -21,6 +21,13 @@ public class PlayGroundTests
         return new GameHost(args);
     }
 
+    private static string Puzzle()
+    {
+        string file = Path.GetTempFileName();
+        File.WriteAllText(file, "{ \"words\": [\"hi\", \"ok\"], \"map\": \"HIOK\" }");
+        return file;
+    }
+
     // Swipes each word (cells as row and column pairs, words split by |) and releases; returns the last screen.
     private static string Play(GameHost host, string words)
     {
@@ -52,7 +59,10 @@ public class PlayGroundTests
         string shown = host.Run("touch 0 1");
         Assert.Contains("title: WI |", shown);
         Assert.Contains("log: sound OnClickCB/1", shown);
-        shown = Play(host, "1 2|1 0 1 1");
+        shown = Play(host, "1 2");
+        Assert.Contains("   .  .  . \n   T  P  S \n   O  T  I \n  answer: ___\n  answer: WIN\n", shown);
+        Assert.Contains("log: sound OnCBToHP/1", shown);
+        shown = Play(host, "1 0 1 1");
         Assert.Contains("   .  .  . \n   T  P  S \n   O  T  I \n  answer: ___\n  answer: WIN\n", shown);
         Assert.Contains("title: TP |", shown);
         Assert.Contains("title:  (alpha 0.00)", host.Run("wait 1.5"));
@@ -93,11 +103,9 @@ public class PlayGroundTests
     [Fact]
     public void SharedPuzzle()
     {
-        string file = Path.GetTempFileName();
-        File.WriteAllText(file, "{ \"words\": [\"hi\", \"ok\"], \"map\": \"HIOK\" }");
         foreach (var (detail, screen) in new[] { ("1", "CreatePuzzleScreen"), ("0", "HomeScreen") })
         {
-            var host = Start("fetched", file, "42");
+            var host = Start("fetched", Puzzle(), "42");
             Assert.Contains("title: Shared Puzzle |", host.Show());
             Assert.Contains("dialog: FinishCreatePuzzleDialog {\"Level\":42", Play(host, Level1));
             Assert.Contains("screen: " + screen, host.Run("close " + detail));
@@ -177,6 +185,7 @@ public class PlayGroundTests
     {
         Assert.Contains("screen: SubLevelScreen", Start("normal", "3").Run("click btn_Back"));
         Assert.Contains("screen: HomeScreen", Start("daily").Run("click btn_AndroidBack"));
+        Assert.Contains("screen: HomeScreen", Start("fetched", Puzzle(), "7").Run("click btn_Back"));
         var host = Start("normal", "1");
         Play(host, Level1);
         string shown = host.Run("click btn_Back");
@@ -194,6 +203,10 @@ public class PlayGroundTests
         Assert.Contains("(G)", shown);
         Assert.Contains("btn_Hint\n", shown);
         Assert.Contains("prompts:\n", Play(host, "0 0 0 1"));
+        host.Run("click btn_Reload");
+        shown = host.Run("wait 0.5");
+        Assert.Contains("prompts: tutorial", shown);
+        Assert.Contains("(G)", shown);
     }
 
     [Fact]
