@@ -1,6 +1,5 @@
 // Stand-in for the AYUI UI framework (AYUI.UIFrame): screens, dialogs, named events and the ad banner fit,
 // written from the calls of the game.
-using System;
 using System.Collections;
 using System.Collections.Generic;
 using RalbeVex.Public;
