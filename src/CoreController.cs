@@ -244,16 +244,16 @@ public class CoreController : MonoBehaviour
         }
     }
 
-    // Whether some order of the words can still be swiped, each taking its letters away.
+    // The paths of words[i] after which some order of the other words can still be swiped.
+    private IEnumerable<List<int>> SafePaths(string board, List<string> words, int i)
+    {
+        var rest = words.Where((w, k) => k != i).ToList();
+        return Paths(board, words[i], new List<int>()).Where(p => Solvable(Fall(board, p), rest));
+    }
+
     private bool Solvable(string board, List<string> words)
     {
-        for (int i = 0; i < words.Count; i++)
-        {
-            var rest = words.Where((w, k) => k != i).ToList();
-            if (Paths(board, words[i], new List<int>()).Any(p => Solvable(Fall(board, p), rest)))
-                return true;
-        }
-        return words.Count == 0;
+        return words.Count == 0 || Enumerable.Range(0, words.Count).Any(i => SafePaths(board, words, i).Any());
     }
 
     public bool IsAllAnswerRight()
@@ -314,7 +314,7 @@ public class CoreController : MonoBehaviour
         while (true)
         {
             var words = Unsolved();
-            var path = words.Count == 0 ? null : Paths(letters, words[0], new List<int>()).FirstOrDefault(p => Solvable(Fall(letters, p), words.Skip(1).ToList()));
+            var path = words.Count == 0 ? null : SafePaths(letters, words, 0).FirstOrDefault();
             if (path == null)
                 yield break;
             foreach (int cell in path)
