@@ -687,18 +687,17 @@ public class PlayGroundScreen : AY_ScreenView
 
     private void HandleWinViewClose()
     {
-        var playerWin = player;
         // The all-levels-finished screen comes before the main-level screen. Each test flag is
         // cleared after it is used.
-        if (winInfo.IsAllLevelFinished || playerWin._win_all_panel_test)
+        if (winInfo.IsAllLevelFinished || player._win_all_panel_test)
         {//显示阿尔法版本游戏结束感谢界面
             viewManager.GotoScreen("FinishGameScreen", GetEffectParam("FinishGameScreen", viewName, 1, SCREEN_FORWARD), winInfo);
-            playerWin._win_all_panel_test = false;
+            player._win_all_panel_test = false;
         }
-        else if ((winInfo.IsNewLevel && winInfo.IsMainLevelFinished) || playerWin._win_main_panel_test)
+        else if ((winInfo.IsNewLevel && winInfo.IsMainLevelFinished) || player._win_main_panel_test)
         {//创意的主关通关面板
             viewManager.GotoScreen("WinMainLevelScreen", GetEffectParam("WinMainLevelScreen", viewName, 1, SCREEN_FORWARD), winInfo);
-            playerWin._win_main_panel_test = false;
+            player._win_main_panel_test = false;
         }
         else
         {
@@ -733,16 +732,15 @@ public class PlayGroundScreen : AY_ScreenView
             WaitForFramesDo(8, HandleWinViewClose);
         };
 
-        var playerWin = player;
         Hashtable ht;
         bool closeAnim = true;
         // The all-levels-finished and main-level-finished cases, or their test flags, move to
         // another screen, so the dialog closes without animation and the current level is not
         // reloaded.
         if (winInfo.IsAllLevelFinished
-            || playerWin._win_all_panel_test
+            || player._win_all_panel_test
             || (winInfo.IsNewLevel && winInfo.IsMainLevelFinished)
-            || playerWin._win_main_panel_test)
+            || player._win_main_panel_test)
         {
             ht = GetEffectParam(viewName, "WinSubLevelDialog", 1, SUB_VIEW_CLOSE);
             closeAnim = false;
