@@ -755,13 +755,13 @@ public class PlayGroundScreen : AY_ScreenView
             {
                 // The banner is hidden when the mode says hide or when it is taller than the room
                 // left under the answer rows, and shown only when it fits.
-                if (GetAdBannerMode() == RalbeVex.Public.ADBannerMode.hide || GetAdBannerMaxHeight() < RalbeVex.Public.AY_AdsUtils.GetADBannerHeight())
+                if (GetAdBannerMode() == ADBannerMode.hide || GetAdBannerMaxHeight() < AY_AdsUtils.GetADBannerHeight())
                 {
-                    RalbeVex.Public.AY_AdsUtils.HideADBanner();
+                    AY_AdsUtils.HideADBanner();
                 }
-                else if (GetAdBannerMode() == RalbeVex.Public.ADBannerMode.show && GetAdBannerMaxHeight() >= RalbeVex.Public.AY_AdsUtils.GetADBannerHeight())
+                else if (GetAdBannerMode() == ADBannerMode.show && GetAdBannerMaxHeight() >= AY_AdsUtils.GetADBannerHeight())
                 {
-                    RalbeVex.Public.AY_AdsUtils.ShowADBanner("default");
+                    AY_AdsUtils.ShowADBanner("default");
                 }
 
                 FitAdBanner();
