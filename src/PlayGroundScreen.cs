@@ -1087,7 +1087,7 @@ public class PlayGroundScreen : AY_ScreenView
         if (m_RevealLetterParticle != null)
         {
             var answerBoxes = m_CoreController.GetAnswerBoxes(wordIdx);
-            var particle = GameObject.Instantiate(m_RevealLetterParticle) as GameObject;
+            var particle = GameObject.Instantiate(m_RevealLetterParticle);
             // The particle is parented to this screen and then placed at the letter's world
             // position.
             particle.transform.SetParent(transform);

@@ -15,13 +15,12 @@ public class Object
 {
     public string name;
 
-    public static Object Instantiate(Object original)
+    public static GameObject Instantiate(GameObject original)
     {
-        var source = (GameObject)original;
-        var copy = new GameObject(source.name);
-        foreach (var c in source.components)
+        var copy = new GameObject(original.name);
+        foreach (var c in original.components)
         {
-            if (c != source.transform)
+            if (c != original.transform)
                 c.CloneTo(copy);
         }
         return copy;
